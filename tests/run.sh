@@ -25,7 +25,7 @@ pass=0 fail=0
 check() { if eval "$2"; then pass=$((pass+1)); else fail=$((fail+1)); echo "FAIL: $1"; fi; }
 has() { grep -qxF "$1" <<<"$OUT"; }
 check "the job: both folders scanned, request and response lines on the console and in the log" \
-  'has "$T/m1/a/benlink.req1 Creation time T" && grep -q "^$T/m1/a/benlink.rsp1 Creation time T->" <<<"$OUT" && [ "$OUT" = "$FIRST" ]'
+  'has "$T/m1/a/benlink.req1 Creation time T" && has "$T/m2/b/benlink.req1 Creation time T" && grep -q "^$T/m1/a/benlink.rsp1 Creation time T->" <<<"$OUT" && [ "$OUT" = "$FIRST" ]'
 check "a missing response is logged, a missing request is not" \
   'has "$T/m2/b/benlink.rsp1 Does Not exist." && ! grep -q "m1/c/benlink.req1" <<<"$OUT"'
 check "runs of bytes 32..122 kept, each other run one ;" 'has "$T/m1/a/benlink.rsp1 Creation time T->AB;CD;E"'
