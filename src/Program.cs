@@ -13,8 +13,8 @@ namespace ConsoleApp1
             string reqFile;
             string rspFile;
             // dirsToMonitor is a ';'-separated list, and each of its subfolders is checked for one
-            // request/response pair.
-            string[] dirs = ConfigurationManager.AppSettings.Get("dirsToMonitor").Split(';');
+            // request/response pair. Empty entries, as from a trailing ';', are skipped.
+            string[] dirs = ConfigurationManager.AppSettings.Get("dirsToMonitor").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             outputDirectory= ConfigurationManager.AppSettings.Get("outputDirectory");
             outputFile = Path.Combine(outputDirectory, @"Logs\BenLinkResponseFileResults.txt");
             // The log is deleted only once, before the scan, so each run starts it fresh. Every

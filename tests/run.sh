@@ -31,5 +31,7 @@ check "a missing response is logged, a missing request is not" \
 check "runs of bytes 32..122 kept, each other run one ;" 'has "$T/m1/a/benlink.rsp1 Creation time T->AB;CD;E"'
 run >/dev/null
 check "a second run starts the log fresh" '[ "$(mask "$LOG")" = "$FIRST" ]'
+sed -i "s|$T/m2\"|$T/m2;\"|" "$T/ConsoleApp1.exe.config"
+check "a trailing ; in dirsToMonitor ends no run" '(cd "$T" && MONO_IOMAP=all mono ConsoleApp1.exe >/dev/null)'
 echo "$pass passed, $fail failed"
 [ "$fail" = 0 ]
