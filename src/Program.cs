@@ -47,7 +47,7 @@ namespace ConsoleApp1
         }
         public static void logMessage(string logMessage, string path="" )
         {
-            Console.WriteLine(string.Format("{0}",logMessage));
+            Console.WriteLine(logMessage);
             try
             { 
 
@@ -55,10 +55,9 @@ namespace ConsoleApp1
                 // does nothing if the folder already exists.
                 Directory.CreateDirectory(Path.Combine(path, "Logs"));
 
-                FileInfo fi = new FileInfo(Path.Combine(path, "Logs\\BenLinkResponseFileResults.txt"));    
               using (StreamWriter w = File.AppendText(Path.Combine(path, "Logs\\BenLinkResponseFileResults.txt")))
                 {
-                    w.WriteLine(string.Format("{0}",logMessage));
+                    w.WriteLine(logMessage);
                     w.Flush();
                 }
               
